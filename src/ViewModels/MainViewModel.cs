@@ -20,6 +20,7 @@ namespace RenteRix.ViewModels
 
         public IRelayCommand NavigateToDashboardCommand { get; }
         public IRelayCommand NavigateToManageBanhMiCommand { get; }
+        public IRelayCommand NavigateToManageAreasCommand { get; }
         public IRelayCommand NavigateToManageRestaurantsCommand { get; }
         public IRelayCommand NavigateToManageRestaurantBanhMiCommand { get; }
         public IRelayCommand NavigateToCreateOrderCommand { get; }
@@ -35,6 +36,7 @@ namespace RenteRix.ViewModels
             // the old screen are lost.
             NavigateToDashboardCommand = new RelayCommand(() => CurrentView = new DashboardView());
             NavigateToManageBanhMiCommand = new RelayCommand(() => CurrentView = new ManageBanhMiView());
+            NavigateToManageAreasCommand = new RelayCommand(() => CurrentView = new ManageAreasView());
             NavigateToManageRestaurantsCommand = new RelayCommand(() => CurrentView = new ManageRestaurantsView());
             NavigateToManageRestaurantBanhMiCommand = new RelayCommand(() => CurrentView = new ManageRestaurantBanhMiView());
             NavigateToCreateOrderCommand = new RelayCommand(() => CurrentView = new CreateOrderView());

@@ -8,6 +8,9 @@ namespace RenteRix.Views
     /// </summary>
     public partial class ReportsView : UserControl
     {
+        /// <summary>
+        /// Its data and commands come from the DataContext.
+        /// </summary>
         public ReportsView()
         {
             InitializeComponent();

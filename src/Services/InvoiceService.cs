@@ -11,7 +11,7 @@ using RenteRix.Models;
 
 namespace RenteRix.Services
 {
-    public class InvoiceService_v3
+    public class InvoiceService
     {
         // A4 dimensions in device-independent pixels (96 dpi)
         private const double A4WidthPoints = 793.7;
@@ -251,6 +251,82 @@ namespace RenteRix.Services
             };
             
             document.Blocks.Add(CreateInvoiceTable(order));
+            return document;
+        }
+
+        // Create a report of one restaurant's unpaid orders in a period
+        public FlowDocument CreateUnpaidInvoiceReport(Restaurant restaurant, List<Order> orders, DateTime startDate, DateTime endDate, decimal totalUnpaidAmount)
+        {
+            var document = new FlowDocument
+            {
+                PagePadding = new Thickness(40)
+            };
+
+            // Heading with the restaurant and the period
+            var header = new Paragraph
+            {
+                TextAlignment = TextAlignment.Center,
+                Margin = new Thickness(0, 0, 0, 5)
+            };
+            header.Inlines.Add(new Run($"UNPAID INVOICES - {restaurant.Name}") { FontSize = 14, FontWeight = FontWeights.Bold });
+            document.Blocks.Add(header);
+
+            var period = new Paragraph
+            {
+                TextAlignment = TextAlignment.Center,
+                Margin = new Thickness(0, 0, 0, 15)
+            };
+            period.Inlines.Add(new Run("Period: ") { FontWeight = FontWeights.Bold });
+            period.Inlines.Add(new Run($"{startDate:MM/dd/yyyy} - {endDate:MM/dd/yyyy}"));
+            document.Blocks.Add(period);
+
+            // Orders table
+            var ordersTable = new Table
+            {
+                CellSpacing = 0,
+                BorderBrush = Brushes.Black,
+                BorderThickness = new Thickness(1)
+            };
+            ordersTable.Columns.Add(new TableColumn { Width = new GridLength(2, GridUnitType.Star) }); // Order #
+            ordersTable.Columns.Add(new TableColumn { Width = new GridLength(2, GridUnitType.Star) }); // Date
+            ordersTable.Columns.Add(new TableColumn { Width = new GridLength(2, GridUnitType.Star) }); // Amount
+
+            var rowGroup = new TableRowGroup();
+            ordersTable.RowGroups.Add(rowGroup);
+
+            var headerRow = new TableRow
+            {
+                Background = Brushes.LightGray
+            };
+            foreach (var title in new[] { "Order #", "Date", "Amount" })
+            {
+                headerRow.Cells.Add(new TableCell(new Paragraph(new Run(title) { FontWeight = FontWeights.Bold }) { Margin = new Thickness(5, 3, 5, 3) })
+                {
+                    BorderThickness = new Thickness(0, 0, 0, 1),
+                    BorderBrush = Brushes.Black
+                });
+            }
+            rowGroup.Rows.Add(headerRow);
+
+            foreach (var order in orders)
+            {
+                var row = new TableRow();
+                row.Cells.Add(new TableCell(new Paragraph(new Run($"{order.Id}")) { Margin = new Thickness(5, 3, 5, 3) }));
+                row.Cells.Add(new TableCell(new Paragraph(new Run($"{order.OrderDate:MM/dd/yyyy}")) { Margin = new Thickness(5, 3, 5, 3) }));
+                row.Cells.Add(new TableCell(new Paragraph(new Run(order.TotalAmount.ToString("F2"))) { Margin = new Thickness(5, 3, 5, 3), TextAlignment = TextAlignment.Right }));
+                rowGroup.Rows.Add(row);
+            }
+            document.Blocks.Add(ordersTable);
+
+            // Total unpaid
+            var totalPara = new Paragraph
+            {
+                TextAlignment = TextAlignment.Right,
+                Margin = new Thickness(0, 10, 0, 0)
+            };
+            totalPara.Inlines.Add(new Run("Total Unpaid: " + totalUnpaidAmount.ToString("F2")) { FontWeight = FontWeights.Bold });
+            document.Blocks.Add(totalPara);
+
             return document;
         }
 
