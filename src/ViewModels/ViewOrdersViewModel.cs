@@ -99,7 +99,7 @@ namespace RenteRix.ViewModels
 
             // The order is fetched again by Id so the invoice is built from fresh, full details
             // rather than the list row.
-            var orderDetails = _dbService.GetOrderById(SelectedOrder.Id);
+            var orderDetails = _dbService.GetOrderWithDetails(SelectedOrder.Id);
             if (orderDetails == null)
             {
                 MessageBox.Show("Could not load order details.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
