@@ -240,6 +240,8 @@ namespace RenteRix.Services
                 CREATE INDEX IF NOT EXISTS idx_returned_items_date ON ReturnedItems (ReturnDate);
                 CREATE INDEX IF NOT EXISTS idx_returned_items_credit ON ReturnedItems (AppliedAsCredit);";
                 
+            // The backfill below runs only when the junction table did not exist before this start.
+            bool junctionTableIsNew = connection.ExecuteScalar<int>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = 'RestaurantBanhMiTypes'") == 0;
             // Create junction table
             connection.Execute(createRestaurantBanhMiTypesTable);
             // The junction table must exist before the backfill below counts its rows.
@@ -252,13 +254,13 @@ namespace RenteRix.Services
             // Populate junction table from existing orders if it's empty (one-time migration)
             try
             {
-                // The backfill uses "table is empty" as its only marker. If a user later removes
-                // every association, the next start fills the table again from order history.
+                // The backfill runs only for a table created on this start, so removing every
+                // association later does not refill it from order history.
                 var junctionCount = connection.ExecuteScalar<int>("SELECT COUNT(*) FROM RestaurantBanhMiTypes");
                 // Each restaurant gets every product it has ever ordered. INSERT OR IGNORE
                 // together with DISTINCT keeps the composite key from failing on pairs that
                 // repeat.
-                if (junctionCount == 0)
+                if (junctionTableIsNew && junctionCount == 0)
                 {
                     // Populate from existing orders
                     string migrateExistingData = @"

@@ -1,6 +1,7 @@
 using BanhMiShopManagement.Services;
 using Dapper;
 using Microsoft.Data.Sqlite;
+using RenteRix.Services;
 using Xunit;
 
 namespace RenteRix.Tests;
@@ -44,6 +45,9 @@ public class UpgradeAndKeyTests : DatabaseTestBase
         Assert.Null(order.Items.Single().DeliveryDate);
         Assert.Equal("Pork", db.GetBanhMiTypesForRestaurant(1).Single().Name);
         Assert.False(db.GetRestaurant(1).AllowsReturns);
+
+        Assert.True(db.RemoveBanhMiTypeFromRestaurantDirect(1, 1));
+        Assert.Empty(new DatabaseService().GetBanhMiTypesForRestaurant(1));
     }
 
     [Fact]
