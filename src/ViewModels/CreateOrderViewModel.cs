@@ -18,6 +18,8 @@ namespace RenteRix.ViewModels
     {
         private readonly DatabaseService _dbService;
         private readonly InvoiceService _invoiceService;
+        // The order loaded by EditOrder. Saving replaces it, and ClearForm forgets it.
+        private Order _editingOrder;
 
         public ObservableCollection<Restaurant> Restaurants { get; set; }
         public ObservableCollection<Area> Areas { get; set; }
@@ -95,7 +97,7 @@ namespace RenteRix.ViewModels
         }
         
         /// <summary>
-        /// The date starts at today. A change reloads the list of orders but not the returns credit
+        /// The date starts at today. A change reloads the list of orders and the returns credit
         /// shown for the current restaurant.
         /// </summary>
         private DateTime _orderDate = DateTime.Today;
@@ -108,6 +110,7 @@ namespace RenteRix.ViewModels
                 if (SetProperty(ref _orderDate, value))
                 {
                     LoadOrdersForDateCommand.Execute(null);
+                    RecalculateTotals();
                 }
             }
         }
@@ -556,8 +559,9 @@ namespace RenteRix.ViewModels
 
         /// <summary>
         /// This resets the returned items and the credit before loading, so stale credit from a
-        /// previous restaurant or date never carries over. Returns are looked up for OrderDate, so
-        /// changing the date alone does not refresh them until the next recalculation.
+        /// previous restaurant or date never carries over. Returns are looked up for OrderDate, and
+        /// only those whose credit still fits in the order total are taken; the rest wait for a
+        /// later invoice.
         /// </summary>
         private void LoadReturnedItems()
         {
@@ -574,9 +578,12 @@ namespace RenteRix.ViewModels
             try
             {
                 var returnedItems = _dbService.GetReturnedItemsForNextInvoice(SelectedRestaurant.Id, OrderDate);
+                decimal creditLeft = CurrentOrderTotal;
                 
                 foreach (var item in returnedItems)
                 {
+                    if (item.CreditAmount > creditLeft) continue;
+                    creditLeft -= item.CreditAmount;
                     ReturnedItems.Add(item);
                 }
                 
@@ -643,15 +650,16 @@ namespace RenteRix.ViewModels
                 Items = new List<OrderItem>(CurrentOrderItems),
                 TotalAmount = FinalTotal, // Use the total after applying credit
                 TotalCost = CurrentOrderTotalCost,
-                IsPaid = false
+                IsPaid = _editingOrder?.IsPaid ?? false
             };
+            int orderId = 0;
             
             try
             {
-                // The order is stored before the returns are marked as applied. If marking throws,
-                // the catch below reports a save error even though AddOrder has already returned
-                // an id.
-                int orderId = _dbService.AddOrder(newOrder);
+                // The order is stored before the returns are marked as applied. If a later step
+                // throws, the catch below takes the stored order out again, so a retry neither
+                // saves it twice nor applies the credit twice.
+                orderId = _dbService.AddOrder(newOrder);
                 
                 string message = $"Order #{orderId} saved successfully!";
                 
@@ -664,6 +672,14 @@ namespace RenteRix.ViewModels
                     // Mark each returned item as applied
                     _dbService.MarkReturnedItemsAsApplied(returnedItemIds, OrderDate);
                 }
+
+                // An edited order is replaced by the one just stored.
+                if (_editingOrder != null)
+                {
+                    _dbService.DeleteOrder(_editingOrder.Id);
+                }
+                // Every step is stored, so a failure below no longer takes the order out.
+                orderId = 0;
                 
                 // The message uses the credit held in memory, which is the same credit used in
                 // TotalAmount above.
@@ -681,6 +697,10 @@ namespace RenteRix.ViewModels
             }
             catch (Exception ex)
             {
+                if (orderId != 0)
+                {
+                    _dbService.DeleteOrder(orderId);
+                }
                 MessageBox.Show($"Error saving order: {ex.Message}", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
@@ -897,6 +917,7 @@ namespace RenteRix.ViewModels
             }
 
             // Remove the order from the list since we're editing it
+            _editingOrder = orderWithDetails;
             OrdersForDate.Remove(order);
         }
 
@@ -926,6 +947,7 @@ namespace RenteRix.ViewModels
 
         private void ClearForm()
         {
+            _editingOrder = null;
             CurrentOrderItems.Clear();
             SelectedBanhMiTypeToAdd = null;
             QuantityToAdd = 1;

@@ -138,10 +138,9 @@ namespace RenteRix.ViewModels
                         return;
                     }
 
-                    // The selected object is changed before the database update; if UpdateArea
-                    // throws, the list shows the new name until the next reload.
-                    SelectedArea.Name = CurrentName.Trim();
-                    _dbService.UpdateArea(SelectedArea);
+                    // The update goes through a copy, so if UpdateArea throws, the selected object
+                    // keeps the stored name.
+                    _dbService.UpdateArea(new Area { Id = SelectedArea.Id, Name = CurrentName.Trim() });
                     MessageBox.Show("Area updated successfully!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 // Reload then clear so the form points at no stale object and the list reflects

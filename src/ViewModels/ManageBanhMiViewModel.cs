@@ -168,12 +168,9 @@ namespace RenteRix.ViewModels
                         MessageBox.Show("Another Banh Mi type with this name already exists.", "Duplicate Name", MessageBoxButton.OK, MessageBoxImage.Error);
                         return;
                     }
-                    // The bound object is changed before the update; if the update throws, the
-                    // grid shows unsaved values until reloaded.
-                    SelectedBanhMiType.Name = CurrentName;
-                    SelectedBanhMiType.SellingPrice = CurrentSellingPrice;
-                    SelectedBanhMiType.CostPrice = CurrentCostPrice;
-                    _dbService.UpdateBanhMiType(SelectedBanhMiType);
+                    // The update goes through a copy, so if it throws, the bound object keeps the
+                    // stored values.
+                    _dbService.UpdateBanhMiType(new BanhMiType { Id = SelectedBanhMiType.Id, Name = CurrentName, SellingPrice = CurrentSellingPrice, CostPrice = CurrentCostPrice });
                     MessageBox.Show("Banh Mi type updated successfully!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 LoadBanhMiTypes();
