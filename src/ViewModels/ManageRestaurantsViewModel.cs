@@ -218,16 +218,18 @@ namespace RenteRix.ViewModels
                         }
                     }
 
-                    // The selected instance is modified in place before the database call. If
-                    // UpdateRestaurant throws, the in-memory object keeps the edits while the
-                    // stored row does not.
-                    SelectedRestaurant.Name = CurrentName.Trim();
-                    SelectedRestaurant.Address = CurrentAddress?.Trim();
-                    SelectedRestaurant.AreaId = SelectedArea?.Id;
-                    SelectedRestaurant.AreaName = SelectedArea?.Name;
-                    SelectedRestaurant.IsLongOrderRestaurant = IsLongOrderRestaurant;
-                    SelectedRestaurant.AllowsReturns = AllowsReturns;
-                    _dbService.UpdateRestaurant(SelectedRestaurant);
+                    // The update goes through a copy, so if UpdateRestaurant throws, the selected
+                    // instance keeps the stored values.
+                    _dbService.UpdateRestaurant(new Restaurant
+                    {
+                        Id = SelectedRestaurant.Id,
+                        Name = CurrentName.Trim(),
+                        Address = CurrentAddress?.Trim(),
+                        AreaId = SelectedArea?.Id,
+                        AreaName = SelectedArea?.Name,
+                        IsLongOrderRestaurant = IsLongOrderRestaurant,
+                        AllowsReturns = AllowsReturns
+                    });
                     MessageBox.Show("Restaurant updated successfully!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
 
