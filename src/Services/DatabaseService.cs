@@ -240,27 +240,25 @@ namespace RenteRix.Services
                 CREATE INDEX IF NOT EXISTS idx_returned_items_date ON ReturnedItems (ReturnDate);
                 CREATE INDEX IF NOT EXISTS idx_returned_items_credit ON ReturnedItems (AppliedAsCredit);";
                 
-            // The backfill below runs only when the junction table did not exist before this start.
             bool junctionTableIsNew = connection.ExecuteScalar<int>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = 'RestaurantBanhMiTypes'") == 0;
             // Create junction table
             connection.Execute(createRestaurantBanhMiTypesTable);
-            // The junction table must exist before the backfill below counts its rows.
+            // The junction table must exist before the backfill below fills it.
             connection.Execute(createRestaurantBanhMiTypesIndex);
             connection.Execute(createReturnedItemsTable);
             // This string holds three CREATE INDEX statements in one command, so it depends on the
             // provider running every statement in the command text.
             connection.Execute(createReturnedItemsIndex);
 
-            // Populate junction table from existing orders if it's empty (one-time migration)
+            // Populate junction table from existing orders if it was just created (one-time migration)
             try
             {
                 // The backfill runs only for a table created on this start, so removing every
                 // association later does not refill it from order history.
-                var junctionCount = connection.ExecuteScalar<int>("SELECT COUNT(*) FROM RestaurantBanhMiTypes");
                 // Each restaurant gets every product it has ever ordered. INSERT OR IGNORE
                 // together with DISTINCT keeps the composite key from failing on pairs that
                 // repeat.
-                if (junctionTableIsNew && junctionCount == 0)
+                if (junctionTableIsNew)
                 {
                     // Populate from existing orders
                     string migrateExistingData = @"
