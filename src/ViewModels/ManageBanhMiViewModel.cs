@@ -96,7 +96,7 @@ namespace RenteRix.ViewModels
         {
             _dbService = App.ServiceProvider.GetService<DatabaseService>();
             BanhMiTypes = new ObservableCollection<BanhMiType>();
-            SaveCommand = new RelayCommand(Save, CanSaveOrDelete);
+            SaveCommand = new RelayCommand(Save, CanSave);
             DeleteCommand = new RelayCommand(Delete, () => SelectedBanhMiType != null);
             ClearFormCommand = new RelayCommand(ClearForm);
             LoadBanhMiTypes();
@@ -125,10 +125,10 @@ namespace RenteRix.ViewModels
         }
 
         /// <summary>
-        /// Used only for Save despite the name; Delete needs just a selection. Example: name
+        /// Delete needs just a selection. Example: name
         /// "Pork", selling 3.50, cost 0 is not saveable.
         /// </summary>
-        private bool CanSaveOrDelete()
+        private bool CanSave()
         {
             return !(string.IsNullOrWhiteSpace(CurrentName) ||
                      CurrentSellingPrice <= 0 ||
