@@ -14,8 +14,8 @@ namespace RenteRix.Services
     public class InvoiceService
     {
         // A4 dimensions in device-independent pixels (96 dpi)
-        private const double A4WidthPoints = 793.7;
-        private const double A4HeightPoints = 1122.5;
+        private const double A4Width = 793.7;
+        private const double A4Height = 1122.5;
 
         // Create landscape A4 pages with 3 invoices side by side on each page
         public FlowDocument CreateInvoicesDocument(List<Order> orders)
@@ -23,9 +23,9 @@ namespace RenteRix.Services
             // Create a FlowDocument in landscape
             var document = new FlowDocument
             {
-                PageWidth = A4HeightPoints,  // Swap to landscape
-                PageHeight = A4WidthPoints,
-                ColumnWidth = A4HeightPoints,
+                PageWidth = A4Height,  // Swap to landscape
+                PageHeight = A4Width,
+                ColumnWidth = A4Height,
                 PagePadding = new Thickness(10, 20, 10, 20)  // Slightly reduced vertical padding
             };
 
@@ -34,8 +34,8 @@ namespace RenteRix.Services
             // With landscape orientation, width is the A4 height minus horizontal padding: 1122.5
             // - 10 - 10 = 1102.5 DIPs. Three boxes and two 30-DIP gaps then give (1102.5 - 60) / 3
             // = 347.5 DIPs per box.
-            double availableWidth = A4HeightPoints - document.PagePadding.Left - document.PagePadding.Right;
-            double availableHeight = A4WidthPoints - document.PagePadding.Top - document.PagePadding.Bottom;
+            double availableWidth = A4Height - document.PagePadding.Left - document.PagePadding.Right;
+            double availableHeight = A4Width - document.PagePadding.Top - document.PagePadding.Bottom;
             
             // Calculate invoice box dimensions (3 boxes side by side with 2 gaps)
             double boxWidth = (availableWidth - (2 * gap)) / 3;
