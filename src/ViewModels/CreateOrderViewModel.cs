@@ -265,7 +265,7 @@ namespace RenteRix.ViewModels
             set => SetProperty(ref _hasReturns, value);
         }
 
-        private Decimal _currentOrderTotalCost;
+        private decimal _currentOrderTotalCost;
         public decimal CurrentOrderTotalCost
         {
             get => _currentOrderTotalCost;
@@ -592,7 +592,7 @@ namespace RenteRix.ViewModels
                 HasReturns = ReturnedItems.Any();
                 
                 // Enable viewing details command
-                (ViewReturnsDetailsCommand as RelayCommand)?.NotifyCanExecuteChanged();
+                ViewReturnsDetailsCommand.NotifyCanExecuteChanged();
             }
             catch (Exception)
             {
