@@ -16,10 +16,6 @@ namespace RenteRix.ViewModels
     {
         private readonly Company _company;
         private readonly DatabaseService _dbService;
-        /// <summary>
-        /// Never read or written; the font size lives on _company.
-        /// </summary>
-        private double _shopNameFontSize;
 
         public string Name
         {
