@@ -101,7 +101,7 @@ namespace RenteRix.ViewModels
                 // number.
                 if (value < 1)
                 {
-                    System.Windows.MessageBox.Show("Quantity must be at least 1.", "Invalid Quantity", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show("Quantity must be at least 1.", "Invalid Quantity", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
                 SetProperty(ref _quantity, value);
@@ -220,7 +220,7 @@ namespace RenteRix.ViewModels
             if (!CanAddReturn()) return;
             if (SelectedRestaurant == null || !SelectedRestaurant.AllowsReturns) // Double check, though CanExecute should prevent this
             {
-                System.Windows.MessageBox.Show("This restaurant is not allowed to return banh mi.", "Returns Not Allowed", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show("This restaurant is not allowed to return banh mi.", "Returns Not Allowed", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
@@ -244,7 +244,7 @@ namespace RenteRix.ViewModels
                 // stay selected for the next entry.
                 Quantity = 1; // Reset quantity
                 LoadReturnedItems(); // Refresh grid
-                System.Windows.MessageBox.Show("Return recorded successfully!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show("Return recorded successfully!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
             }
             catch (Exception ex)
             {
@@ -265,11 +265,11 @@ namespace RenteRix.ViewModels
 
             if (SelectedReturnedItem!.AppliedAsCredit)
             {
-                System.Windows.MessageBox.Show("Cannot delete a return that has already been applied as credit.", "Cannot Delete", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show("Cannot delete a return that has already been applied as credit.", "Cannot Delete", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
-            if (System.Windows.MessageBox.Show("Are you sure you want to delete this returned item record?", "Confirm Delete", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            if (MessageBox.Show("Are you sure you want to delete this returned item record?", "Confirm Delete", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
                 try
                 {
@@ -277,7 +277,7 @@ namespace RenteRix.ViewModels
                     // After reloading, the previously selected item is gone, and DeleteReturn
                     // becomes unavailable until a new row is chosen.
                     LoadReturnedItems(); // Refresh grid
-                    System.Windows.MessageBox.Show("Return record deleted successfully!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
+                    MessageBox.Show("Return record deleted successfully!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 catch (Exception ex)
                 {
