@@ -125,7 +125,7 @@ namespace RenteRix.ViewModels
         }
 
         /// <summary>
-        /// Delete needs just a selection. Example: name
+        /// Save needs a name and both prices above 0. Example: name
         /// "Pork", selling 3.50, cost 0 is not saveable.
         /// </summary>
         private bool CanSave()
